@@ -20,6 +20,10 @@ namespace Launcher
 		/// <summary>
 		/// It will not be stored for now.
 		/// </summary>
-		NoStore = 3
+		NoStore = 3,
+		/// <summary>
+		/// It will load every variable, whatever its storage.
+		/// </summary>
+		All = 4
 	}
 }

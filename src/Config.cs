@@ -268,8 +268,9 @@ namespace Launcher
                         }
                         else
                         {
-                            // An unknown value falls back to Default.
-                            variable.Value = variable.Options.FirstOrDefault(o => o.Value.Equals(value)) ?? variable.Default;
+                            // An unknown value falls back to Default. Among options with the same
+                            // value, an enabled one is taken first.
+                            variable.Value = variable.Options.Where(o => o.Value.Equals(value)).OrderByDescending(o => o.IsEnabled).FirstOrDefault() ?? variable.Default;
                         }
                         // With All, the loaded value becomes the new Default, so WriteFile later
                         // skips settings still equal to it.

@@ -127,6 +127,22 @@ public class ConfigTests
     }
 
     [Fact]
+    public void LoadingKeepsASavedAdapterOfTheSelectedRenderSystem()
+    {
+        var config = Load(@"<config>
+  <config_variable name=""render_system""><value name=""dx11"" /><value name=""dx12"" default=""true"" /></config_variable>
+  <config_variable name=""video_adapter"">
+    <value name=""A"" requires=""render_system=dx11"" /><value name=""B"" requires=""render_system=dx11"" />
+    <value name=""A"" default=""true"" requires=""render_system=dx12"" /><value name=""B"" requires=""render_system=dx12"" />
+  </config_variable>
+</config>");
+
+        config.LoadFile(TempFile("set render_system \"dx12\"\nset video_adapter \"B\"\n"), ConfigStorage.Local);
+
+        Assert.Equal("B", config.GetVariable("video_adapter").Value.Value);
+    }
+
+    [Fact]
     public void WritesChangedEnabledValuesAndKeepsOtherLines()
     {
         var config = Load();

@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -46,6 +47,8 @@ namespace Launcher
             catch (Exception)
             {
             }
+            // Sets the driver exports that ask for the discrete GPU.
+            RuntimeHelpers.RunClassConstructor(typeof(HighPerformanceExporter).TypeHandle);
         }
 
         private void Application_Startup(object sender, StartupEventArgs e)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security;
@@ -106,6 +107,9 @@ namespace Launcher
             var videoModeContext = VideoAdapters.CreateVideoAdapterContext();
 
             var list = config.Variables.ToList();
+            // Detaches the change handlers until the list is complete, so that the values set
+            // below are not checked against requirements on variables that don't exist yet.
+            config.SetVariables(new List<ConfigVariable>());
             {
                 var windowsVersionVariable = new ConfigVariable("windows_version", null, ConfigStorage.NoStore);
                 // Options can require windows_version=10+.
@@ -162,9 +166,11 @@ namespace Launcher
                     }
 
                     bool hasDXRSupport = renderSystem.Equals("dx12") && VideoAdapter.GetVideoAdapterRaytracingFlag(videoAdapter);
-                    // Option "1" exists only if some dx12 adapter supports raytracing, and it then
-                    // also requires d3d12_raytracing_support=1.
-                    var raytracingValue = GetOrCreateConfigOption(riftbreakerD3D12DxrVariable, hasDXRSupport ? "1" : "0", null);
+                    // Like the adapter options, each adapter adds its own flag option, so that only
+                    // the selected adapter's flag is enabled. A "1" also requires
+                    // d3d12_raytracing_support=1.
+                    var raytracingValue = new ConfigOption(hasDXRSupport ? "1" : "0", null);
+                    riftbreakerD3D12DxrVariable.Options.Add(raytracingValue);
                     raytracingValue.Requirements.AddRequirement("render_system", renderSystem);
                     raytracingValue.Requirements.AddRequirement(videoAdapterVariable.Name, adapterOption.Value);
                     if (hasDXRSupport)
@@ -173,7 +179,8 @@ namespace Launcher
                     }
 
                     bool hasXessSupport = renderSystem.Equals("dx12") && VideoAdapter.GetVideoAdapterXessFlag(videoAdapter);
-                    var xessValue = GetOrCreateConfigOption(riftbreakerD3D12XessVariable, hasXessSupport ? "1" : "0", null);
+                    var xessValue = new ConfigOption(hasXessSupport ? "1" : "0", null);
+                    riftbreakerD3D12XessVariable.Options.Add(xessValue);
                     xessValue.Requirements.AddRequirement("render_system", renderSystem);
                     xessValue.Requirements.AddRequirement(videoAdapterVariable.Name, adapterOption.Value);
 

@@ -30,9 +30,9 @@ namespace Launcher
 
                 // Use ManagementObjectSearcher with the specified scope and query.
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query))
+                // Use the Get method to retrieve the video controller resolutions that match the query.
+                using (ManagementObjectCollection queryCollection = searcher.Get())
                 {
-                    // Use the Get method to retrieve the video controller resolutions that match the query.
-                    ManagementObjectCollection queryCollection = searcher.Get();
                     foreach (var obj in queryCollection)
                     {
                         if ((uint)obj["VerticalResolution"] > 1024)

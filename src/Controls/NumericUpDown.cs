@@ -495,8 +495,8 @@ namespace Launcher.Controls
 		}
 		
 		/// <summary>
-		/// The Up and Down keys are registered class-wide for every TextBox. Each command instance
-		/// belongs to one control, so a key only acts inside the NumericUpDown that binds it.
+		/// The Up and Down keys are bound on this control's own text box, where they come before the
+		/// text box's caret keys. Each command instance belongs to one control.
 		/// </summary>
 		private void AttachCommands()
 		{
@@ -510,11 +510,12 @@ namespace Launcher.Controls
 				DecreaseValue();
 			} ) );
 
-			CommandManager.RegisterClassInputBinding( typeof( TextBox ),
-				new KeyBinding( m_increaseValueCommand, new KeyGesture( Key.Up ) ) );
+			if ( TextBox != null )
+			{
+				TextBox.InputBindings.Add( new KeyBinding( m_increaseValueCommand, new KeyGesture( Key.Up ) ) );
 
-			CommandManager.RegisterClassInputBinding( typeof( TextBox ),
-				new KeyBinding( m_decreaseValueCommand, new KeyGesture( Key.Down ) ) );
+				TextBox.InputBindings.Add( new KeyBinding( m_decreaseValueCommand, new KeyGesture( Key.Down ) ) );
+			}
 		}
 		
 		/// <summary>
@@ -546,11 +547,14 @@ namespace Launcher.Controls
 		}
 
 		/// <summary>
-		/// This needs the template text box; before the template is applied, TextBox is null.
+		/// Without a template text box there is no typed text, and Value stays as it is.
 		/// </summary>
 		public void UpdateValue()
 		{
-			Value = ParseStringToDouble( TextBox.Text );
+			if ( TextBox != null )
+			{
+				Value = ParseStringToDouble( TextBox.Text );
+			}
 		}
 
 		private void CancelChanges()
@@ -569,13 +573,14 @@ namespace Launcher.Controls
 		}
 
 		/// <summary>
-		/// Stepping starts from the typed text, so uncommitted edits count. The text is clamped
-		/// first. With looping, bounds 0 to 10, a step of 3 and text 9, the result wraps to 0, not
-		/// 2. Without looping, an overshoot is clamped to Maximum by coercion.
+		/// Stepping starts from the typed text, so uncommitted edits count, or from Value when the
+		/// template has no text box. The text is clamped first. With looping, bounds 0 to 10, a
+		/// step of 3 and text 9, the result wraps to 0, not 2. Without looping, an overshoot is
+		/// clamped to Maximum by coercion.
 		/// </summary>
 		private void IncreaseValue()
 		{
-			double d = ParseStringToDouble( TextBox.Text );
+			double d = TextBox != null ? ParseStringToDouble( TextBox.Text ) : Value;
 			CoerceValueToBounds( ref d );
 			if ( IsLooping && Minimum != null && Maximum != null && ( d + Increment ) > Maximum.Value )
 			{
@@ -594,7 +599,7 @@ namespace Launcher.Controls
 		/// </summary>
 		private void DecreaseValue()
 		{
-			double d = ParseStringToDouble( TextBox.Text );
+			double d = TextBox != null ? ParseStringToDouble( TextBox.Text ) : Value;
 			CoerceValueToBounds( ref d );
 			if ( IsLooping && Minimum != null && Maximum != null && ( d - Increment ) < Minimum.Value )
 			{
@@ -664,16 +669,20 @@ namespace Launcher.Controls
 		/// <summary>
 		/// Enter pushes the Text binding to its source before running the command, so the command
 		/// sees the typed text. The command gets the text box's DataContext. The target must be a
-		/// TextBox.
+		/// TextBox. Enter runs whichever command is set when it is pressed.
 		/// </summary>
 		private static void OnCommandOnEnterChanged( DependencyObject target, DependencyPropertyChangedEventArgs e )
 		{
-			ICommand command = e.NewValue as ICommand;
+			if( e.OldValue != null )
+			{
+				return;
+			}
 			TextBox control = target as TextBox;
 			control.InputBindings.Add( new KeyBinding
 			{
 				Command = new DelegateCommand( delegate( object arg )
 				{
+					ICommand command = GetCommandOnEnter( control );
 					if( command == null )
 					{
 						return;

@@ -135,10 +135,10 @@ namespace Launcher
                         variable.Default = variable.Options.FirstOrDefault();
 
                     variable.Value = variable.Default;
-                    var requiresAttr2 = childElement.Attributes.GetNamedItem("requires")?.Value;
-                    if (requiresAttr2 != null)
+                    var variableRequiresAttr = childElement.Attributes.GetNamedItem("requires")?.Value;
+                    if (variableRequiresAttr != null)
                     {
-                        foreach (var requirement in requiresAttr2.Split(','))
+                        foreach (var requirement in variableRequiresAttr.Split(','))
                         {
                             string[] kvp = requirement.Split('=');
                             variable.Requirements.AddRequirement(kvp[0], kvp[1]);
@@ -197,7 +197,6 @@ namespace Launcher
                     variable.IsEnabled = reqMet;
                     dirty = true;
                 }
-                var x = 0;
                 if (variable.Options != null)
                 {
                     foreach (var option in variable.Options)
@@ -207,10 +206,6 @@ namespace Launcher
                         {
                             option.IsEnabled = optReqMet;
                             dirty = true;
-                        }
-                        if (optReqMet)
-                        {
-                            x++;
                         }
                     }
                 }
@@ -264,7 +259,7 @@ namespace Launcher
                         var value = keyValue[2].Replace("\"", "").Trim();
                         if (variable.Options.Count == 0)
                         {
-                            variable.Value = variable.Value = new ConfigOption(value, null);
+                            variable.Value = new ConfigOption(value, null);
                         }
                         else
                         {
@@ -334,7 +329,7 @@ namespace Launcher
 
             // The video_mode default belongs to the default monitor, so on any other monitor the
             // mode is always written.
-            videoModeVariable.SaveOnlyWhenChanged = monitorVariable.Default == monitorVariable.Value ? true : false;
+            videoModeVariable.SaveOnlyWhenChanged = monitorVariable.Default == monitorVariable.Value;
 
             foreach (var variable in Variables)
             {

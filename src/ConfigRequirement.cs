@@ -13,7 +13,7 @@ namespace Launcher
 
         public void AddRequirement(string key, string value)
         {
-            List<string> list = null;
+            List<string> list;
             if (!m_requirements.TryGetValue(key, out list))
             {
                 list = new List<string>();
@@ -39,11 +39,11 @@ namespace Launcher
                     return false;
 
                 // When several variables share a name, the first enabled one decides.
-                ConfigVariable value = (list.Count() == 1 ? list.FirstOrDefault(v => true) : list.FirstOrDefault(v => v.IsEnabled == true));
-                if (value == null || value.Value == null)
+                ConfigVariable variable = (list.Count() == 1 ? list.First() : list.FirstOrDefault(v => v.IsEnabled == true));
+                if (variable == null || variable.Value == null)
                     return false;
 
-                if (kvp.Value.Contains(value.Value.Value) == false)
+                if (kvp.Value.Contains(variable.Value.Value) == false)
                     return false;
             }
             return true;

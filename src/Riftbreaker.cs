@@ -104,7 +104,7 @@ namespace Launcher
         /// </summary>
         public static void OverrideConfigVariables(Config config)
         {
-            var videoModeContext = VideoAdapters.CreateVideoAdapterContext();
+            var videoAdapterContext = VideoAdapters.CreateVideoAdapterContext();
 
             var list = config.Variables.ToList();
             // Detaches the change handlers until the list is complete, so that the values set
@@ -138,7 +138,7 @@ namespace Launcher
             var renderSystems = new string[] { "dx11", "dx12" };
             foreach (var renderSystem in renderSystems)
             {
-                var videoAdapters = VideoAdapters.GetVideoAdaptersForRenderSystem(videoModeContext, renderSystem);
+                var videoAdapters = VideoAdapters.GetVideoAdaptersForRenderSystem(videoAdapterContext, renderSystem);
                 var videoAdaptersCount = VideoAdapters.GetVideoAdaptersCount(videoAdapters);
                 if (renderSystem.Equals("dx12"))
                 {
@@ -184,8 +184,8 @@ namespace Launcher
                     xessValue.Requirements.AddRequirement("render_system", renderSystem);
                     xessValue.Requirements.AddRequirement(videoAdapterVariable.Name, adapterOption.Value);
 
-                    var displays = VideoAdapter.GetVideoAdapterDisplaysCount(videoAdapter);
-                    for (int j = 0; j < displays; j++)
+                    var displaysCount = VideoAdapter.GetVideoAdapterDisplaysCount(videoAdapter);
+                    for (int j = 0; j < displaysCount; j++)
                     {
                         var display = VideoAdapter.GetVideoAdapterDisplay(videoAdapter, j);
 
@@ -217,9 +217,9 @@ namespace Launcher
                             videoModeValue.Requirements.AddRequirement(monitorVariable.Name, monitorValue.Value);
 
                         }
-                        var videoModeD = VideoDisplay.GetVideoDisplayDefaultMode(display);
-                        int defaultWidth = VideoDisplayMode.GetVideoModeWidth(videoModeD);
-                        int defaultHeight = VideoDisplayMode.GetVideoModeHeight(videoModeD);
+                        var defaultVideoMode = VideoDisplay.GetVideoDisplayDefaultMode(display);
+                        int defaultWidth = VideoDisplayMode.GetVideoModeWidth(defaultVideoMode);
+                        int defaultHeight = VideoDisplayMode.GetVideoModeHeight(defaultVideoMode);
                         if (VideoDisplay.GetVideoDisplayPrimaryFlag(display))
                         {
                             // Null when the default mode is not among the listed modes.
@@ -231,7 +231,7 @@ namespace Launcher
 
             // Native strings were already copied into managed strings, so the context can be freed
             // here.
-            VideoAdapters.DestroyVideoAdapterContext(videoModeContext);
+            VideoAdapters.DestroyVideoAdapterContext(videoAdapterContext);
 
             // Replaces the list so the added variables are also watched for dependency changes.
             config.SetVariables(list);

@@ -11,22 +11,22 @@ namespace Launcher
 	public static class VideoAdapter
 	{
 		[DllImport( "riftbreaker_dll_win_release.dll" )]
-		public static extern IntPtr GetVideoAdapterName( IntPtr contex );
+		public static extern IntPtr GetVideoAdapterName( IntPtr ptr );
 
 		[DllImport( "riftbreaker_dll_win_release.dll" )]
-		public static extern IntPtr GetVideoAdapterEncodedName( IntPtr contex );
+		public static extern IntPtr GetVideoAdapterEncodedName( IntPtr ptr );
 
 		[DllImport( "riftbreaker_dll_win_release.dll" )]
-		public static extern int GetVideoAdapterIndex( IntPtr contex );
+		public static extern int GetVideoAdapterIndex( IntPtr ptr );
 
 		[DllImport( "riftbreaker_dll_win_release.dll" )]
-		public static extern bool GetVideoAdapterRaytracingFlag( IntPtr contex );
+		public static extern bool GetVideoAdapterRaytracingFlag( IntPtr ptr );
 
 		[DllImport( "riftbreaker_dll_win_release.dll" )]
-		public static extern bool GetVideoAdapterXessFlag( IntPtr contex );
+		public static extern bool GetVideoAdapterXessFlag( IntPtr ptr );
 
 		[DllImport( "riftbreaker_dll_win_release.dll" )]
-		public static extern bool GetVideoAdapterPrimaryFlag( IntPtr contex );
+		public static extern bool GetVideoAdapterPrimaryFlag( IntPtr ptr );
 
 		/// <summary>
 		/// Valid display indexes run from 0 to the count minus 1.

@@ -32,33 +32,31 @@ namespace Launcher
             if (GetModuleHandleEx(GET_MODULE_HANDLE_EX_FLAG_UNCHANGED_REFCOUNT,
                     asm.ManifestModule.Name, out module))
             {
-                uint tmp;
+                uint oldProtect;
                 // Zero when this executable does not export the symbol; the write is then skipped.
                 IntPtr pointerToExportedValue = GetProcAddress(module, "NvOptimusEnablement");
                 if (pointerToExportedValue != IntPtr.Zero)
                 {
-                    tmp = 0;
                     // Export data may sit in read-only pages, so protection is made writable for
                     // the write and then restored.
                     if (VirtualProtect(pointerToExportedValue, sizeof(uint),
-                        PAGE_READWRITE, out tmp))
+                        PAGE_READWRITE, out oldProtect))
                     {
                         uint* value = (uint*)pointerToExportedValue.ToPointer();
                         *value = 0x00000001;
-                        VirtualProtect(pointerToExportedValue, sizeof(uint), tmp, out tmp);
+                        VirtualProtect(pointerToExportedValue, sizeof(uint), oldProtect, out oldProtect);
                     }
                 }
 
                 pointerToExportedValue = GetProcAddress(module, "AmdPowerXpressRequestHighPerformance");
                 if (pointerToExportedValue != IntPtr.Zero)
                 {
-                    tmp = 0;
                     if (VirtualProtect(pointerToExportedValue, sizeof(int),
-                        PAGE_READWRITE, out tmp))
+                        PAGE_READWRITE, out oldProtect))
                     {
                         int* value = (int*)pointerToExportedValue.ToPointer();
                         *value = 1;
-                        VirtualProtect(pointerToExportedValue, sizeof(int), tmp, out tmp);
+                        VirtualProtect(pointerToExportedValue, sizeof(int), oldProtect, out oldProtect);
                     }
                 }
             }

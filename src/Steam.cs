@@ -1,7 +1,6 @@
 using System;
 using System.Management;
 using System.Runtime.InteropServices;
-using System.Windows;
 
 namespace Launcher
 {
@@ -25,8 +24,6 @@ namespace Launcher
                 }
                 var scope = new ManagementScope();
                 var query = new ObjectQuery("SELECT * FROM CIM_VideoControllerResolution");
-
-                var boundsWidth = SystemParameters.PrimaryScreenHeight;
 
                 // Use ManagementObjectSearcher with the specified scope and query.
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query))

@@ -625,12 +625,12 @@ namespace Launcher.Controls
 
 		private const double KiloModifier = 1000;
 		private const double MegaModifier = 1000000;
-		private const double GigaModifier = 1000000000000;
-		private const double TeraModifier = 1000000000000000000000000d;
-		private const double MiliModifier = 0.001;
+		private const double GigaModifier = 1000000000;
+		private const double TeraModifier = 1000000000000d;
+		private const double MilliModifier = 0.001;
 		private const double MicroModifier = 0.000001;
-		private const double NanoModifier = 0.000000000001;
-		private const double PicoModifier = 0.000000000000000000000001;
+		private const double NanoModifier = 0.000000001;
+		private const double PicoModifier = 0.000000000001;
 
 		private       Point   m_mousePos;                 // позиция нажатия клавиши мыши
 		private bool  m_isSpinning;													// флаг прокрутки кнопок

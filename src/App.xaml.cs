@@ -64,7 +64,6 @@ namespace Launcher
                 if (SafeMode == SafeModeSource.Game)
                 {
                     LaunchArgs += arg + " ";
-                    continue;
                 }
             }
             // For example TEMP\riftbreaker_win_release.exe.crash. Safe mode requested by arguments
